@@ -38,10 +38,10 @@ namespace Nap
 			try
 			{
 				// initialize root node instances - build their subtrees of this preference node structure
-				registrySystemRootNode = new RegistryPreferencesNode(null, string.Empty, true, false);
-				// Root nodes are built with recurse false, so only their direct subkeys become
+				registrySystemRootNode = new RegistryPreferencesNode(null, string.Empty, true, true);
+				// Root nodes are built with recurse true, so only their direct subkeys become
 				// child nodes at startup; deeper levels are built when a child is asked for.
-				registryUserRootNode = new RegistryPreferencesNode(null, string.Empty, false, false);
+				registryUserRootNode = new RegistryPreferencesNode(null, string.Empty, false, true);
 			}
 			catch (Exception e)
 			{

@@ -40,8 +40,8 @@ namespace Nap
 			appUserRootDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + appSpecificDirectoryName;
 			// initialize root node instances - build their subtrees of this preference node structure
 			fileSystemRootNode = new WindowsFilePreferencesNode(null, string.Empty, true, true);
-			// Unlike the registry roots, these are built with recurse true, so the whole directory
-			// tree is loaded at startup.
+			// Unlike the registry roots, whose children are built with recurse false, every level
+			// recurses here, so the whole directory tree is loaded at startup.
 			fileUserRootNode = new WindowsFilePreferencesNode(null, string.Empty, false, true);
 		}
 
