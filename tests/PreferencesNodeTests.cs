@@ -34,11 +34,17 @@ namespace Nap.Tests
 			return PreferencesFactory.GetUserRootNode(Store(store)).GetNodeForPath("nap-test-" + Guid.NewGuid().ToString("N"));
 		}
 
+		// the node's key opened through Microsoft.Win32, null when it is not in the registry
+		private static RegistryKey OpenRegistryKey(IPreferencesNode node)
+		{
+			return Registry.CurrentUser.OpenSubKey(@"Software\talvifen" + node.AbsolutePath.Replace('/', '\\'));
+		}
+
 		// true when the node's registry key or folder is in the store itself
 		private static bool InStore(string store, IPreferencesNode node)
 		{
 			if (store == "registry")
-				return Registry.CurrentUser.OpenSubKey(@"Software\talvifen" + node.AbsolutePath.Replace('/', '\\')) != null;
+				return OpenRegistryKey(node) != null;
 			return Directory.Exists(userFileRoot + node.AbsolutePath);
 		}
 
@@ -230,7 +236,7 @@ namespace Nap.Tests
 			child["k"] = "v";
 			top.SynchronizeWithStore();
 			string stored = store == "registry"
-				? (string)Registry.CurrentUser.OpenSubKey(@"Software\talvifen" + child.AbsolutePath.Replace('/', '\\')).GetValue("k")
+				? (string)OpenRegistryKey(child).GetValue("k")
 				: File.ReadAllText(userFileRoot + child.AbsolutePath + "/k");
 			Assert.Equal("v", stored);
 			top.RemoveNode();
