@@ -168,11 +168,12 @@ namespace Nap
 			if (!fileInfo.Exists)
 				return null;
 			
-			Stream fileStream = fileInfo.OpenRead();
-			// If Deserialize throws, the stream is left open.
-			Object resultObject = serializer.Deserialize(fileStream);
-			fileStream.Close();
-			return resultObject;
+			// The stream is closed even when Deserialize throws on data it cannot read.
+			using (Stream fileStream = fileInfo.OpenRead())
+			{
+				Object resultObject = serializer.Deserialize(fileStream);
+				return resultObject;
+			}
 		}
 		
 		protected override string StorageGetText(string key)
@@ -213,10 +214,13 @@ namespace Nap
 		protected override void StoragePutSerializableObject(string key, object val)
 		{
 			FileInfo fileInfo = new FileInfo(fileSystemRepresentative.FullName + Path.DirectorySeparatorChar + key);
-			Stream fileStream = fileInfo.Open(FileMode.Create);
+			// Built before the file is opened, so a type the serializer cannot handle leaves the
+			// stored value untouched.
 			XmlSerializer serializer = new XmlSerializer(val.GetType());
-			serializer.Serialize(fileStream, val);
-			fileStream.Close();
+			using (Stream fileStream = fileInfo.Open(FileMode.Create))
+			{
+				serializer.Serialize(fileStream, val);
+			}
 		}
 		
 		protected override void StoragePutText(string key, string val)
