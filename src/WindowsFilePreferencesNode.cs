@@ -4,8 +4,6 @@ namespace Nap
     using System.IO;
     using System.Xml.Serialization;
 
-    using IOException=System.IO.IOException;
-
     /// <summary>
     /// Implementation of the IPreferencesNode interface on the Microsoft Windows platform.
     /// This implementation uses the OS file system cum XML files to store the
@@ -36,8 +34,8 @@ namespace Nap
 		{
 			// For example "C:\ProgramData" becomes "C:\ProgramData\talvifen"; node "/a" then maps
 			// to "C:\ProgramData\talvifen\a".
-			appSystemRootDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + appSpecificDirectoryName;
-			appUserRootDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + appSpecificDirectoryName;
+			appSystemRootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + appSpecificDirectoryName;
+			appUserRootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + appSpecificDirectoryName;
 			// initialize root node instances - build their subtrees of this preference node structure
 			fileSystemRootNode = new WindowsFilePreferencesNode(null, string.Empty, true, true);
 			// Unlike the registry roots, whose children are built with recurse false, every level
@@ -105,11 +103,11 @@ namespace Nap
 				{
 					// CreateDirectory returns the existing directory if present, so building a
 					// node always leaves a directory behind.
-					fileSystemRepresentative = System.IO.Directory.CreateDirectory(appSystemRootDirectory + absolutePath.Replace('/', Path.DirectorySeparatorChar));
+					fileSystemRepresentative = Directory.CreateDirectory(appSystemRootDirectory + absolutePath.Replace('/', Path.DirectorySeparatorChar));
 				}
 				else
 				{
-					fileSystemRepresentative = System.IO.Directory.CreateDirectory(appUserRootDirectory + absolutePath.Replace('/', Path.DirectorySeparatorChar));
+					fileSystemRepresentative = Directory.CreateDirectory(appUserRootDirectory + absolutePath.Replace('/', Path.DirectorySeparatorChar));
 				}
 
 				// rebuild any sub-nodes
