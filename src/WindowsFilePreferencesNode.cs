@@ -169,8 +169,7 @@ namespace Nap
 			// The stream is closed even when Deserialize throws on data it cannot read.
 			using (Stream fileStream = fileInfo.OpenRead())
 			{
-				Object resultObject = serializer.Deserialize(fileStream);
-				return resultObject;
+				return serializer.Deserialize(fileStream);
 			}
 		}
 		
